@@ -12,9 +12,11 @@ namespace TfsGiggle.Core
     using Lucene.Net.Analysis;
     using Lucene.Net.Documents;
     using Lucene.Net.Index;
-    using Lucene.Net.QueryParsers;
+    using Lucene.Net.QueryParsers.Classic;
     using Lucene.Net.Search;
     using Lucene.Net.Store;
+    using Lucene.Net.Util;
+    using Lucene.Net.Analysis.Miscellaneous;
     using Microsoft.TeamFoundation.VersionControl.Client;
     using NLog;
     
@@ -42,7 +44,7 @@ namespace TfsGiggle.Core
         /// <summary>
         /// The IndexReader is an abstract class, providing an interface for accessing an index. Search of an index is done entirely through this abstract interface, so that any subclass which implements it is searchable. IndexReaders are thread safe.
         /// </summary>
-        private static IndexReader _reader;
+        private static DirectoryReader _reader;
 
         /// <summary>An IndexSearcher implements search over a single IndexReader. Applications usually need only call the inherited search(Query,int) or search(Query,Filter,int) methods. For performance reasons it is recommended to open only one IndexSearcher and use it for all of your searches.</summary>
         private static IndexSearcher _searcher;
@@ -122,10 +124,9 @@ namespace TfsGiggle.Core
                     // destination directory must pre-exist, so lets create it
                     _logger.Info("Creating new LuceneDirectory at {0}", luceneDirectory);
 
-                    // With create true an empty index is written, so the read-only
-                    // IndexReader.Open below finds a segments file. GetIndexWriter opens with
-                    // create false and relies on this.
-                    var writer = new IndexWriter(lucDirectory, _analyzer, true, IndexWriter.MaxFieldLength.LIMITED);
+                    // With OpenMode.CREATE an empty index is written, so DirectoryReader.Open
+                    // below finds a segments file. GetIndexWriter opens with APPEND and relies on this.
+                    var writer = new IndexWriter(lucDirectory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new LimitTokenCountAnalyzer(_analyzer, 10000)) { OpenMode = OpenMode.CREATE });
                     writer.Dispose();
                 }
                 
@@ -139,7 +140,7 @@ namespace TfsGiggle.Core
                 }
 
                 // Ready to search, the reader is opened read-only
-                _reader = IndexReader.Open(lucDirectory, true);
+                _reader = DirectoryReader.Open(lucDirectory);
                 _searcher = new IndexSearcher(_reader);
                 TfsSourceControl.Instance.Open(tfsConfigurationServer);
             }
@@ -159,18 +160,14 @@ namespace TfsGiggle.Core
             _logger.Trace("enter");
             if (disposing)
             {
-                // The reader is disposed before the searcher built on it.
+                // The searcher built on the reader has nothing to dispose.
                 if (_reader != null)
                 {
                     _reader.Dispose();
                     _reader = null;
                 }
 
-                if (_searcher != null)
-                {
-                    _searcher.Dispose();
-                    _searcher = null;
-                }
+                _searcher = null;
             }
 
             _logger.Trace("exit");
@@ -219,12 +216,12 @@ namespace TfsGiggle.Core
             var directory = new DirectoryInfo(_luceneDirectory);
             var lucDirectory = FSDirectory.Open(directory);
             // Returns null while the directory is locked, so callers must check before use.
-            // LIMITED caps each field at 10,000 terms, and the rest of a longer file is not
-            // indexed.
+            // LimitTokenCountAnalyzer caps each field at 10,000 terms, and the rest of a longer
+            // file is not indexed.
             if (!IndexWriter.IsLocked(lucDirectory))
             {
                 _logger.Info("New IndexWriter created");
-                return new IndexWriter(lucDirectory, _analyzer, false, IndexWriter.MaxFieldLength.LIMITED);
+                return new IndexWriter(lucDirectory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new LimitTokenCountAnalyzer(_analyzer, 10000)) { OpenMode = OpenMode.APPEND });
             }
             
             _logger.Error("LuceneDirectory is currently locked");
@@ -563,12 +560,12 @@ namespace TfsGiggle.Core
             var id = -1;
 
             var term = new Term(SourceControlDocument.FieldNames.DocumentKey, GetDocumentKey(teamProjectCollectionId, path));
-            var termDoc = _reader.TermDocs(term);
-            // The reader's TermDocs skips deleted documents. The first match is taken, and -1
+            var termDoc = MultiFields.GetTermDocsEnum(_reader, MultiFields.GetLiveDocs(_reader), term.Field, term.Bytes);
+            // The live docs skip deleted documents. The first match is taken, and -1
             // stays when there is none.
-            while (termDoc.Next())
+            while (termDoc != null && termDoc.NextDoc() != DocIdSetIterator.NO_MORE_DOCS)
             {
-                id = termDoc.Doc();
+                id = termDoc.DocID;
                 _logger.Trace("DocumentId for '{0}' is {1}", path, id);
                 break;
             }
@@ -592,19 +589,18 @@ namespace TfsGiggle.Core
             
             lock (_writerLock)
             {
-                // Close commits pending adds and deletes and releases the write lock. The writer
+                // Dispose commits pending adds and deletes and releases the write lock. The writer
                 // is unusable afterwards, so each batch needs a fresh GetIndexWriter.
-                writer.Close(); // calls IndexWriter.Commit internally
+                writer.Dispose(); // calls IndexWriter.Commit internally
 
                 // With .NET Task<> the _reader may be stale, so help out here
-                var updatedReader = _reader.Reopen();
-                if (updatedReader != _reader)
+                var updatedReader = DirectoryReader.OpenIfChanged(_reader);
+                if (updatedReader != null)
                 {
                     _logger.Info("_reader is not current, creating a new reader and searcher...");
 
                     // dont forget to cleanup and only then apply new vals to both
-                    _searcher.Close();
-                    _reader.Close();
+                    _reader.Dispose();
 
                     // _writerLock is taken only in this method. Query, GetDocument and
                     // LuceneDocumentId read _reader and _searcher without taking it.
@@ -659,11 +655,11 @@ namespace TfsGiggle.Core
             try 
             {
                 // http://lucene.apache.org/java/2_4_1/queryparsersyntax.html
-                var parser = new MultiFieldQueryParser(Lucene.Net.Util.Version.LUCENE_29, _fieldsToSearch, _analyzer);
+                var parser = new MultiFieldQueryParser(LuceneVersion.LUCENE_48, _fieldsToSearch, _analyzer);
                 var query = parser.Parse(userQuery);
 
                 // limit the number of documents returned
-                var collector = TopScoreDocCollector.create(Settings.MaxNumberOfDocumentsToReturn, false);
+                var collector = TopScoreDocCollector.Create(Settings.MaxNumberOfDocumentsToReturn, false);
 
                 // Search and record the query in the statistics
                 _searcher.Search(query, collector);
@@ -674,7 +670,7 @@ namespace TfsGiggle.Core
 
                 // ScoreDocs is ordered by descending score and is empty, not null, when nothing
                 // matched.
-                var hits = collector.TopDocs().ScoreDocs;
+                var hits = collector.GetTopDocs().ScoreDocs;
 
                 if (hits == null || hits.Length == 0)
                 {
@@ -682,7 +678,7 @@ namespace TfsGiggle.Core
                 }
 
                 // project the list of document instances from the scoredocs and send it off to the queryresult.
-                queryResultDTO = QueryResult.GetQueryResultDTO(hits.Select(p => _searcher.Doc(p.doc)));
+                queryResultDTO = QueryResult.GetQueryResultDTO(hits.Select(p => _searcher.Doc(p.Doc)));
             }
             catch (ParseException ex)
             {
@@ -715,7 +711,7 @@ namespace TfsGiggle.Core
         {
             get
             {
-               return _reader.NumDocs();
+               return _reader.NumDocs;
             }
         }
 
@@ -734,9 +730,10 @@ namespace TfsGiggle.Core
             // MaxDoc counts deleted slots too, so a valid id still needs the IsDeleted check. Ids
             // belong to the current reader and can point elsewhere after Commit swaps in a
             // reopened reader.
-            if (documentId < _reader.MaxDoc() && documentId >= 0)
+            if (documentId < _reader.MaxDoc && documentId >= 0)
             {
-                if (!_reader.IsDeleted(documentId))
+                var liveDocs = MultiFields.GetLiveDocs(_reader);
+                if (liveDocs == null || liveDocs.Get(documentId))
                 {
                     var doc = _searcher.Doc(documentId);
                     if (doc != null)

@@ -185,9 +185,6 @@ namespace TfsGiggle.Core
 				// The job is written back because changing the object read from the persistent
 				// dictionary does not by itself store the change.
 				_jobs[id] = job;
-				// A known id returns here, before UpdateJobStatistics; the statistics are
-				// refreshed only on the unknown-id path below.
-				return currentState;
 			}
 			else
 			{
@@ -196,7 +193,7 @@ namespace TfsGiggle.Core
 
 			UpdateJobStatistics();
 			_logger.Trace("exit");
-			return State.None;
+			return currentState;
 		}
 
 		private void UpdateJobStatistics()
@@ -398,9 +395,11 @@ namespace TfsGiggle.Core
 		public void AddJob(string teamProjectCollectionId, int changesetId)
 		{
 			_logger.Trace("teamProjectCollectionId:{0} changesetId:{1}", teamProjectCollectionId, changesetId);
-			// A job created here has no ID, so SetStatus ignores it and its status is never stored
-			// in _jobs.
-			_changesetQueue.Add(new Job() { TeamProjectCollectionId = teamProjectCollectionId, ChangesetId = changesetId });
+			// The job gets its ID and is stored in _jobs before it is queued, so SetStatus,
+			// RestartJobs and the hourly sweep see it.
+			var job = new Job(teamProjectCollectionId, changesetId);
+			_jobs[job.ID] = job;
+			_changesetQueue.Add(job);
 		}
 
 		public void Open(string dataDirectory, ITfsConfigurationServer tfsConfigurationServer, CancellationToken cancelToken)

@@ -89,9 +89,9 @@ namespace TfsGiggle.Core
 
         internal static Binding GetBinding()
         {
+            // Buffered, as the console binds: a buffered client can't talk to a streamed endpoint.
             var tcpBinding = new NetTcpBinding()
             {
-                TransferMode = TransferMode.Streamed,
                 Security = { Mode = SecurityMode.None },
                 MaxReceivedMessageSize = Int32.MaxValue,
                 MaxBufferSize = Int32.MaxValue
