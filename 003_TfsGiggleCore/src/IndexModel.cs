@@ -727,7 +727,7 @@ namespace TfsGiggle.Core
         public QueryResultDTO GetDocument(int documentId)
         {
             _logger.Trace("enter");
-            // MaxDoc counts deleted slots too, so a valid id still needs the IsDeleted check. Ids
+            // MaxDoc counts deleted slots too, so a valid id still needs the live-docs check. Ids
             // belong to the current reader and can point elsewhere after Commit swaps in a
             // reopened reader.
             if (documentId < _reader.MaxDoc && documentId >= 0)

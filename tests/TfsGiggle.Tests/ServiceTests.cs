@@ -13,8 +13,11 @@ namespace TfsGiggle.Tests
     [Collection("Engine")]
     public class ServiceTests
     {
+        private readonly EngineFixture _engine;
+
         public ServiceTests(EngineFixture engine)
         {
+            _engine = engine;
         }
 
         private static int FreePort()
@@ -26,30 +29,49 @@ namespace TfsGiggle.Tests
             return port;
         }
 
+        private static void WithEngineEndpoints(Action<Uri[], ISearch> use)
+        {
+            using (var wcf = new WCFUtil())
+            {
+                var uris = wcf.HostThisService(FreePort());
+                var factory = new ChannelFactory<ISearch>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(uris[1]));
+                use(uris, factory.CreateChannel());
+                factory.Close();
+            }
+        }
+
         [Fact]
         public void CheckinNotificationIsIndexedAndFoundThroughTheSearchEndpoint()
         {
             const string path = "$/Service/Notified.cs";
-            using (var wcf = new WCFUtil())
+            WithEngineEndpoints((uris, search) =>
             {
-                var uris = wcf.HostThisService(FreePort());
                 var subscriptions = TfsUtil.SubscribeToCheckinEvents(TfsUrl, uris[0]);
                 try
                 {
                     Checkin("frank", "through the wire", new WorkItemData[0], Change(ChangeType.Add, path, "telegraphed"));
 
-                    var factory = new ChannelFactory<ISearch>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(uris[1]));
-                    var search = factory.CreateChannel();
                     WaitForQuery(search.Query, "telegraphed", r => Finds(r, path));
                     Assert.True(search.GetNumberOfDocuments() > 0);
                     Assert.Equal(path, search.GetDocument(DocumentId(search.GetDocument, path)).Files[0].Name);
-                    factory.Close();
                 }
                 finally
                 {
                     TfsUtil.UnSubscribeToCheckinEvent(TfsUrl, subscriptions);
                 }
-            }
+            });
+        }
+
+        [Fact]
+        public void ChangesetAddedByHandIsIndexed()
+        {
+            const string path = "$/Service/ByHand.cs";
+            WithEngineEndpoints((uris, search) =>
+            {
+                var changesetId = Checkin("gina", "queued by hand", new WorkItemData[0], Change(ChangeType.Add, path, "handcrafted"));
+                search.AddChangeset(_engine.CollectionId, changesetId);
+                WaitForQuery(search.Query, "handcrafted", r => Finds(r, path));
+            });
         }
     }
 }
