@@ -16,7 +16,7 @@ namespace Microsoft.TeamFoundation.Client
         }
     }
 
-    public class TfsConfigurationServer : IDisposable
+    public class TfsConfigurationServer
     {
         public TfsConfigurationServer(Uri uri)
         {
@@ -39,10 +39,6 @@ namespace Microsoft.TeamFoundation.Client
         {
             var collection = new TeamProjectCollectionService().GetCollection(collectionId);
             return new TfsTeamProjectCollection(new Uri(Uri.AbsoluteUri.TrimEnd('/') + "/" + collection.Name), collection.Id);
-        }
-
-        public void Dispose()
-        {
         }
     }
 

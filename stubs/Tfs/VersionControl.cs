@@ -67,9 +67,8 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         /// </summary>
         public Item GetItem(string path)
         {
-            var data = Changesets().FirstOrDefault(c => c.Changes.Any(p => IsPath(p, path)));
-            var change = data == null ? null : data.Changes.First(p => IsPath(p, path));
-            return change == null || change.ChangeType == ChangeType.Delete ? null : new Item(this, data, change);
+            var latest = Changesets().SelectMany(c => c.Changes.Where(p => IsPath(p, path)).Select(p => new { Changeset = c, Change = p })).FirstOrDefault();
+            return latest == null || latest.Change.ChangeType == ChangeType.Delete ? null : new Item(this, latest.Changeset, latest.Change);
         }
 
         /// <summary>
@@ -93,7 +92,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             ChangesetId = data.Number;
             Committer = data.Committer;
             Comment = data.Comment;
-            CreationDate = data.Date;
             WorkItems = data.WorkItems.Select(w => new WorkItem { Id = w.Id, Title = w.Title }).ToArray();
             Changes = includeChanges ? data.Changes.Select(c => new Change { ChangeType = c.ChangeType, Item = new Item(server, data, c) }).ToArray() : new Change[0];
         }
@@ -103,8 +101,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public string Committer { get; private set; }
 
         public string Comment { get; private set; }
-
-        public DateTime CreationDate { get; private set; }
 
         public Change[] Changes { get; private set; }
 
@@ -138,11 +134,6 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public int ChangesetId { get; private set; }
 
         public DateTime CheckinDate { get; private set; }
-
-        public ItemType ItemType
-        {
-            get { return ItemType.File; }
-        }
 
         public Stream DownloadFile()
         {
