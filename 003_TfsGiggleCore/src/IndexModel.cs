@@ -217,11 +217,12 @@ namespace TfsGiggle.Core
             var lucDirectory = FSDirectory.Open(directory);
             // Returns null while the directory is locked, so callers must check before use.
             // LimitTokenCountAnalyzer caps each field at 10,000 terms, and the rest of a longer
-            // file is not indexed.
+            // file is not indexed. LogByteSizeMergePolicy lets Commit's ForceMergeDeletes purge every
+            // segment that holds a deletion.
             if (!IndexWriter.IsLocked(lucDirectory))
             {
                 _logger.Info("New IndexWriter created");
-                return new IndexWriter(lucDirectory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new LimitTokenCountAnalyzer(_analyzer, 10000)) { OpenMode = OpenMode.APPEND });
+                return new IndexWriter(lucDirectory, new IndexWriterConfig(LuceneVersion.LUCENE_48, new LimitTokenCountAnalyzer(_analyzer, 10000)) { OpenMode = OpenMode.APPEND, MergePolicy = new LogByteSizeMergePolicy() });
             }
             
             _logger.Error("LuceneDirectory is currently locked");
@@ -590,7 +591,9 @@ namespace TfsGiggle.Core
             lock (_writerLock)
             {
                 // Dispose commits pending adds and deletes and releases the write lock. The writer
-                // is unusable afterwards, so each batch needs a fresh GetIndexWriter.
+                // is unusable afterwards, so each batch needs a fresh GetIndexWriter. The batch's deleted
+                // documents are purged first, so ids 0 .. NumberOfDocuments-1 are the live documents.
+                writer.ForceMergeDeletes();
                 writer.Dispose(); // calls IndexWriter.Commit internally
 
                 // With .NET Task<> the _reader may be stale, so help out here

@@ -41,7 +41,7 @@ namespace TfsGiggle.Tests
         }
 
         [Fact]
-        public void EditReplacesTheDocumentAndDeleteRemovesIt()
+        public void EditReplacesTheDocumentAndDeleteLeavesOnlyLiveDocumentsListed()
         {
             const string path = "$/Kitchen/Pan.cs";
             const string keep = "$/Kitchen/Pot.cs";
@@ -55,11 +55,19 @@ namespace TfsGiggle.Tests
             Assert.Equal(new[] { first, second }, edited.Changesets.Select(c => c.Id).OrderBy(i => i));
             Assert.False(Finds(Index.Query("alphapan"), path));
 
-            var id = DocumentId(Index.GetDocument, path);
-            _engine.CheckinAndQueue("bob", "no pans", new WorkItemData[0], Change(ChangeType.Delete, path, null));
+            const string added = "$/Kitchen/Lid.cs";
+            _engine.CheckinAndQueue("bob", "no pans", new WorkItemData[0], Change(ChangeType.Delete, path, null), Change(ChangeType.Add, added, "glass lid"));
             WaitForQuery(Index.Query, "omegapan", r => !Finds(r, path));
-            Assert.Null(Index.GetDocument(id));
             Assert.True(Finds(Index.Query("pot"), keep));
+
+            // As the console's status: lists the index: ids 0 .. NumberOfDocuments-1 are exactly the live files.
+            var listed = Enumerable.Range(0, Index.NumberOfDocuments).Select(Index.GetDocument).ToList();
+            Assert.DoesNotContain(listed, d => d == null);
+            var names = listed.Select(d => d.Files[0].Name).ToList();
+            Assert.Equal(names.Count, names.Distinct().Count());
+            Assert.Contains(keep, names);
+            Assert.Contains(added, names);
+            Assert.DoesNotContain(path, names);
         }
 
         [Fact]
