@@ -65,7 +65,7 @@ namespace TfsGiggle.Core
         private static readonly ScoreDocComparer _scoreDocComparer = new ScoreDocComparer();
 
         /// <summary>
-        /// Used for locking when updating the Lucene index
+        /// Used for locking when updating the Lucene index, and by the queries that read the reader it swaps
         /// </summary>
         private static readonly object _writerLock = new object();
 
@@ -146,9 +146,10 @@ namespace TfsGiggle.Core
             }
             catch (Exception ex)
             {
-                // Failures are only logged and the instance is still constructed. _reader,
-                // _searcher or the source-control connection may then be unset for later calls.
+                // Failures are logged and rethrown, so no instance is left without a reader,
+                // searcher or source-control connection.
                 _logger.ErrorExceptionWithEventId(EventId.IndexModelConstructorFailed, "ctor failed", ex);
+                throw;
             }
 
             _logger.Trace("exit");
@@ -605,8 +606,8 @@ namespace TfsGiggle.Core
                     // dont forget to cleanup and only then apply new vals to both
                     _reader.Dispose();
 
-                    // _writerLock is taken only in this method. Query, GetDocument and
-                    // LuceneDocumentId read _reader and _searcher without taking it.
+                    // Query and GetDocument take _writerLock too, so no search runs on the disposed reader.
+                    // LuceneDocumentId and Add run only in the file tasks of the batch this commit ends.
                     _reader = updatedReader;
                     _searcher = new IndexSearcher(_reader);
                     _logger.Info("Done");
@@ -664,24 +665,28 @@ namespace TfsGiggle.Core
                 // limit the number of documents returned
                 var collector = TopScoreDocCollector.Create(Settings.MaxNumberOfDocumentsToReturn, false);
 
-                // Search and record the query in the statistics
-                _searcher.Search(query, collector);
-                // The count and recent-search list are updated only when parsing and searching
-                // succeed.
-                Statistics.Instance.NumberOfSearchesPerformed.Add(1);
-                Statistics.Instance.SessionMostRecentSearches.Add(userQuery);
-
-                // ScoreDocs is ordered by descending score and is empty, not null, when nothing
-                // matched.
-                var hits = collector.GetTopDocs().ScoreDocs;
-
-                if (hits == null || hits.Length == 0)
+                // Commit swaps and disposes the reader under the same lock
+                lock (_writerLock)
                 {
-                    _logger.Trace("No results were found for the query:'{0}'", userQuery);
-                }
+                    // Search and record the query in the statistics
+                    _searcher.Search(query, collector);
+                    // The count and recent-search list are updated only when parsing and searching
+                    // succeed.
+                    Statistics.Instance.NumberOfSearchesPerformed.Add(1);
+                    Statistics.Instance.SessionMostRecentSearches.Add(userQuery);
 
-                // project the list of document instances from the scoredocs and send it off to the queryresult.
-                queryResultDTO = QueryResult.GetQueryResultDTO(hits.Select(p => _searcher.Doc(p.Doc)));
+                    // ScoreDocs is ordered by descending score and is empty, not null, when nothing
+                    // matched.
+                    var hits = collector.GetTopDocs().ScoreDocs;
+
+                    if (hits == null || hits.Length == 0)
+                    {
+                        _logger.Trace("No results were found for the query:'{0}'", userQuery);
+                    }
+
+                    // project the list of document instances from the scoredocs and send it off to the queryresult.
+                    queryResultDTO = QueryResult.GetQueryResultDTO(hits.Select(p => _searcher.Doc(p.Doc)));
+                }
             }
             catch (ParseException ex)
             {
@@ -733,21 +738,24 @@ namespace TfsGiggle.Core
             // MaxDoc counts deleted slots too, so a valid id still needs the live-docs check. Ids
             // belong to the current reader and can point elsewhere after Commit swaps in a
             // reopened reader.
-            if (documentId < _reader.MaxDoc && documentId >= 0)
+            lock (_writerLock)
             {
-                var liveDocs = MultiFields.GetLiveDocs(_reader);
-                if (liveDocs == null || liveDocs.Get(documentId))
+                if (documentId < _reader.MaxDoc && documentId >= 0)
                 {
-                    var doc = _searcher.Doc(documentId);
-                    if (doc != null)
+                    var liveDocs = MultiFields.GetLiveDocs(_reader);
+                    if (liveDocs == null || liveDocs.Get(documentId))
                     {
-                        _logger.Trace("exit");
-                        return QueryResult.GetQueryResultDTO(new[] { doc });
+                        var doc = _searcher.Doc(documentId);
+                        if (doc != null)
+                        {
+                            _logger.Trace("exit");
+                            return QueryResult.GetQueryResultDTO(new[] { doc });
+                        }
                     }
-                }
-                else
-                {
-                    _logger.Trace("The document:{0} has been deleted", documentId);
+                    else
+                    {
+                        _logger.Trace("The document:{0} has been deleted", documentId);
+                    }
                 }
             }
 

@@ -23,6 +23,7 @@ namespace TfsGiggle.Core
 		private static PersistentDictionary<string, Job> _jobs;
 		private static IndexModel _indexModel;
 		private CancellationToken _cancelToken;
+		private Task _changesetQueueTask;
 
 		private JobManager()
 		{
@@ -281,8 +282,9 @@ namespace TfsGiggle.Core
 						if (_cancelToken.IsCancellationRequested)
 						{
 							_logger.Trace("Cancellation requested");
-							// Returning here leaves the job Running and skips Commit while file
-							// tasks may still be running.
+							// The file tasks already queued use the writer, so they finish before the
+							// using block disposes it. The job stays Running for RestartJobs.
+							Task.WaitAll(tasks.ToArray());
 							return;
 						}
 
@@ -344,10 +346,16 @@ namespace TfsGiggle.Core
 
 			if (disposing)
 			{
+				// The consumer leaves the queue once adding is completed, and it is waited for before
+				// the index and the queue it uses are disposed.
+				_changesetQueue.CompleteAdding();
+				if (_changesetQueueTask != null)
+				{
+					_changesetQueueTask.Wait();
+				}
+
 				if (_indexModel != null)
 				{
-					// The index is disposed first; the queue is disposed while
-					// ProcessChangesetQueue may still be waiting on it.
 					_indexModel.Dispose();
 				}
 
@@ -433,7 +441,7 @@ namespace TfsGiggle.Core
 				_cancelToken = cancelToken;
 
 				//Lets get the party started. First task start processing changesets in queue
-				Task.Factory.StartNew(() => ProcessChangesetQueue());
+				_changesetQueueTask = Task.Factory.StartNew(() => ProcessChangesetQueue());
 
 				//Add Jobs in the queue
 				RestartJobs();

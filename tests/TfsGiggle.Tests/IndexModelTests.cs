@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using TfsGiggle.Core;
@@ -81,6 +86,53 @@ namespace TfsGiggle.Tests
             var unparsable = Index.Query("waffle AND (");
             Assert.Equal(ErrorType.LuceneParseException, unparsable.Error);
             Assert.Empty(unparsable.Files);
+        }
+
+        [Fact]
+        public void QueriesAndListingWhileChangesetsAreCommittedDoNotFail()
+        {
+            var failures = new ConcurrentQueue<string>();
+            var done = new ManualResetEventSlim();
+            var reader = new Thread(() =>
+            {
+                while (!done.IsSet)
+                {
+                    try
+                    {
+                        var result = Index.Query("stirred OR pot");
+                        if (result.Error != ErrorType.None)
+                        {
+                            failures.Enqueue(result.ErrorMessage);
+                        }
+                        Index.GetDocument(0);
+                    }
+                    catch (Exception ex)
+                    {
+                        failures.Enqueue(ex.ToString());
+                    }
+                }
+            });
+            reader.Start();
+            for (var i = 0; i < 8; i++)
+            {
+                var path = "$/Stir/Spoon" + i + ".cs";
+                _engine.CheckinAndQueue("hal", "stir", new WorkItemData[0], Change(ChangeType.Add, path, "stirred" + i));
+                WaitForQuery(Index.Query, "stirred" + i, r => Finds(r, path));
+            }
+            done.Set();
+            reader.Join();
+            Assert.Empty(failures);
+        }
+
+        [Fact]
+        public void IndexThatCannotBeOpenedThrowsInsteadOfOpeningHalfway()
+        {
+            var notADirectory = Path.Combine(_engine.Directory, "NotAnIndex");
+            File.WriteAllText(notADirectory, "crumbs");
+            var constructor = typeof(IndexModel).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance).Single();
+
+            var thrown = Assert.Throws<TargetInvocationException>(() => constructor.Invoke(new object[] { notADirectory, new MultiLanguageAnalyzer(), TfsConfigurationServerFactoryImpl.GetConfigurationServer(TfsUrl), CancellationToken.None }));
+            Assert.IsAssignableFrom<IOException>(thrown.InnerException);
         }
     }
 }
