@@ -32,6 +32,9 @@ namespace TfsGiggle.EngineService
 
 		private int[] _subscriptionIds;
 
+		// Held through startup and stop, so a stop waits for a startup still running
+		private readonly object _startStopLock = new object();
+
 		private IContainer components;
 		#endregion
 
@@ -63,21 +66,30 @@ namespace TfsGiggle.EngineService
 			_logger.Trace( "enter" );
 			try
 			{
-				var dir = ConfigurationManager.AppSettings[ @"DataDirectory" ];
-				// A missing TfsUrl or Port setting throws here and ends in the fail-fast below.
-				var uri = new Uri( ConfigurationManager.AppSettings[ @"TfsUrl" ] );
-				var server = TfsConfigurationServerFactoryImpl.GetConfigurationServer( uri );
-				var port = int.Parse( ConfigurationManager.AppSettings[ @"Port" ] );
+				lock ( _startStopLock )
+				{
+					// A stop that came first leaves nothing to start
+					if ( _tokenSource.IsCancellationRequested )
+					{
+						return;
+					}
 
-				// The job store opens before the service is hosted and subscribed, so check-in
-				// notifications cannot arrive before it is open.
-				JobManager.Instance.Open( dir, server, _tokenSource.Token );
+					var dir = ConfigurationManager.AppSettings[ @"DataDirectory" ];
+					// A missing TfsUrl or Port setting throws here and ends in the fail-fast below.
+					var uri = new Uri( ConfigurationManager.AppSettings[ @"TfsUrl" ] );
+					var server = TfsConfigurationServerFactoryImpl.GetConfigurationServer( uri );
+					var port = int.Parse( ConfigurationManager.AppSettings[ @"Port" ] );
 
-				var uris = _hostService.HostThisService( port );
+					// The job store opens before the service is hosted and subscribed, so check-in
+					// notifications cannot arrive before it is open.
+					JobManager.Instance.Open( dir, server, _tokenSource.Token );
 
-				_subscriptionIds = TfsUtil.SubscribeToCheckinEvents( uri, uris[ 0 ] );
+					var uris = _hostService.HostThisService( port );
 
-				_logger.Info( "TfsGiggle started" );
+					_subscriptionIds = TfsUtil.SubscribeToCheckinEvents( uri, uris[ 0 ] );
+
+					_logger.Info( "TfsGiggle started" );
+				}
 			}
 			catch ( Exception ex )
 			{
@@ -95,16 +107,24 @@ namespace TfsGiggle.EngineService
 			_logger.Trace("enter");
 			try
 			{
-				var uri = new Uri( ConfigurationManager.AppSettings [ @"TfsUrl" ] );
-				TfsUtil.UnSubscribeToCheckinEvent( uri, _subscriptionIds );
-					
-				_hostService.Dispose();
-				_tokenSource.Cancel();
-				_tokenSource.Dispose();
+				lock ( _startStopLock )
+				{
+					try
+					{
+						var uri = new Uri( ConfigurationManager.AppSettings [ @"TfsUrl" ] );
+						TfsUtil.UnSubscribeToCheckinEvent( uri, _subscriptionIds );
+					}
+					finally
+					{
+						_hostService.Dispose();
+						_tokenSource.Cancel();
+						_tokenSource.Dispose();
 
-				// clean up
-				JobManager.Instance.Dispose();
-				_logger.Info( "Service stopped" );
+						// clean up
+						JobManager.Instance.Dispose();
+					}
+					_logger.Info( "Service stopped" );
+				}
 			}
 			catch ( Exception ex )
 			{
