@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.VersionControl.Client;
@@ -72,6 +73,20 @@ namespace TfsGiggle.Tests
                 search.AddChangeset(_engine.CollectionId, changesetId);
                 WaitForQuery(search.Query, "handcrafted", r => Finds(r, path));
             });
+        }
+
+        [Fact]
+        public void DefaultClientFindsTheEngineOnItsDefaultPort()
+        {
+            using (var wcf = new WCFUtil())
+            {
+                wcf.HostThisService(8085);
+                using (var client = (Client)Activator.CreateInstance(typeof(Client), true))
+                {
+                    var search = (IAsyncSearch)typeof(Client).GetProperty("Search", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+                    Assert.Equal("userQuery is null or whitespace", search.EndQuery(search.BeginQuery(" ", null, null)).ErrorMessage);
+                }
+            }
         }
     }
 }

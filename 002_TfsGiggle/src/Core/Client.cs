@@ -16,7 +16,7 @@ namespace TfsGiggle.Core
         internal IAsyncSearch Search { get; private set; }
 
         internal Client()
-            : this("http://localhost:8086/Search")
+            : this("net.tcp://localhost:8086/Search")
         {
         }
 

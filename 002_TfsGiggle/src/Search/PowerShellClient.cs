@@ -43,6 +43,10 @@ namespace TfsGiggle.Search
 
             tfs.EnsureAuthenticated();
             var tfsGiggleUri = Client.GetRegisteredTfsGiggleUri(tfs);
+            if (tfsGiggleUri == null)
+            {
+                throw new ArgumentException("No TfsGiggle service is registered");
+            }
 
             string searchConnectionUri = string.Format("{0}://{1}:{2}/Search", binding.Scheme, tfsGiggleUri.DnsSafeHost, tfsGiggleUri.Port + 1);
             var url = new Uri(searchConnectionUri);
@@ -53,6 +57,10 @@ namespace TfsGiggle.Search
         {
             var binding = Client.GetBinding();
             var uri = GetSearchConnectionUri(binding);
+            if (uri == null)
+            {
+                throw new InvalidOperationException(Resources.ErrorNotConnected);
+            }
             var address = new EndpointAddress(uri);
 
             using (var channelFactory = new ChannelFactory<ISearch>(binding, address))
@@ -68,6 +76,10 @@ namespace TfsGiggle.Search
         {
             var binding = Client.GetBinding();
             var uri = GetSearchConnectionUri(binding);
+            if (uri == null)
+            {
+                throw new InvalidOperationException(Resources.ErrorNotConnected);
+            }
             var address = new EndpointAddress(uri);
 
             using (var channelFactory = new ChannelFactory<ISearch>(binding, address))

@@ -170,7 +170,7 @@ namespace TfsGiggle.Search {
         internal static void SetStatusMessage(string message) {
             // The status bar service is fetched once and kept for all later calls.
             if (StatusBar == null) {
-                StatusBar = GetGlobalService(typeof(IVsStatusbar)) as IVsStatusbar;
+                StatusBar = GetGlobalService(typeof(SVsStatusbar)) as IVsStatusbar;
             }
             ErrorHandler.ThrowOnFailure(StatusBar.SetText(message));
         }
@@ -239,15 +239,14 @@ namespace TfsGiggle.Search {
                 MessageBox.Show(errorMessage, Resources.ToolbarName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
-            // The whole download is read as text, and File.WriteAllText writes it back out as
-            // UTF-8.
-            using (StreamReader sr = new StreamReader(item.DownloadFile())) {
-                string fileContents = sr.ReadToEnd();
-
+            // The download is copied byte for byte, so the local copy keeps the file's encoding.
+            using (Stream download = item.DownloadFile()) {
                 // Only the file name is kept. Two server files with the same name in different
                 // folders map to one temp path, and the later download replaces the earlier one.
                 var tempFileName = Path.Combine(Path.GetTempPath(), Path.GetFileName(path));
-                File.WriteAllText(tempFileName, fileContents);
+                using (Stream file = File.Create(tempFileName)) {
+                    download.CopyTo(file);
+                }
                 // Opening a document has to happen on the UI thread. ShowFile may be called from
                 // elsewhere.
                 ThreadHelper.Generic.Invoke(() => {
@@ -299,6 +298,8 @@ namespace TfsGiggle.Search {
             Task.WaitAll(new Task[] { task });
             // The statistics go to the Debug output pane, not the status bar.
             DebugWrite(task.Result);
+            ((IChannel)_search).Close();
+            _search = null;
         }
 
         internal void ViewArtifact(string teamProjectCollectionId, int itemId, Type artifactType) {
@@ -377,7 +378,7 @@ namespace TfsGiggle.Search {
             }
             // Both a domain URI and a project URI are required. With either one missing, the user
             // is told to connect, and no search or file action proceeds.
-            if (teamFoundationServerExt.ActiveProjectContext.DomainUri == null || teamFoundationServerExt.ActiveProjectContext.ProjectUri == null) {
+            if (teamFoundationServerExt.ActiveProjectContext == null || teamFoundationServerExt.ActiveProjectContext.DomainUri == null || teamFoundationServerExt.ActiveProjectContext.ProjectUri == null) {
                 MessageBox.Show(Resources.ErrorNotConnected, Resources.ToolbarName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return null;
             }
@@ -531,8 +532,7 @@ namespace TfsGiggle.Search {
             Trace.TraceError("HandleBatchExceptions called");
             if (exception == null) {
                 Trace.TraceError("exception is null");
-                // Returning true means the exception is always treated as handled. Types other
-                // than timeout and communication are only traced.
+                // Returning true means the exception is always treated as handled.
                 return true;
             }
             Trace.TraceError(exception.GetType().ToString(), exception.ToString());
@@ -551,6 +551,14 @@ namespace TfsGiggle.Search {
                 ((IChannel)_search).Abort();
                 _search = null;
                 MessageBox.Show("TfsGiggle got a communication exception:" + exception.ToString(), Resources.ToolbarName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                DebugWrite(exception.ToString());
+            }
+            else {
+                if (_search != null) {
+                    ((IChannel)_search).Abort();
+                    _search = null;
+                }
+                MessageBox.Show("TfsGiggle got an exception:" + exception.ToString(), Resources.ToolbarName, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 DebugWrite(exception.ToString());
             }
             return true;
