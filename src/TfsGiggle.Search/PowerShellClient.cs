@@ -24,7 +24,7 @@ namespace TfsGiggle.Search
             }
 
             TeamFoundationServerExt teamFoundationServerExt =
-                ide.GetObject("Microsoft.VisualStudio.TeamFoundation.TeamFoundationServerExt") as
+                ide.GetObject(TfsGiggleSearchPackage.TeamFoundationServerExtService) as
                     TeamFoundationServerExt;
 
             if (teamFoundationServerExt == null || teamFoundationServerExt.ActiveProjectContext == null ||

@@ -48,7 +48,7 @@ namespace TfsGiggle.Search {
     [ProvideToolWindow(typeof(TfsGiggleSearchToolWindow))]
     [ProvideToolWindow(typeof(TfsGiggleWorkitemWindow))]
     [ProvideToolWindow(typeof(TfsGiggleChangesetWindow))]
-    [Guid("f4de8125-1c9c-4d98-bbaf-5a0bcfda7293")]
+    [Guid(GuidList.guid_TfsGiggleSearchPkgString)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
     public sealed class TfsGiggleSearchPackage : Package, IVsShellPropertyEvents {
         private const string SearchToken = "[search]";
@@ -137,7 +137,7 @@ namespace TfsGiggle.Search {
                 OleMenuCommandService mcs = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
                 if (null != mcs) {
                     // Command for the MRU combo
-                    CommandID speccmdCombo = new CommandID(GuidList.guid_TfsGiggleSearchCmdSet, 261);
+                    CommandID speccmdCombo = new CommandID(GuidList.guid_TfsGiggleSearchCmdSet, (int)PkgCmdIDList.cmdidTfsGiggleSearchCombo);
                     OleMenuCommand menuItemCombo = new OleMenuCommand(this.OnMenuMyMRUCombo, speccmdCombo);
 
                     // Parameters passed by the control itself (the content of the combo box)...
@@ -149,7 +149,7 @@ namespace TfsGiggle.Search {
                     mcs.AddCommand(menuItemCombo);
 
                     // Command for the tool windows
-                    CommandID commandTeamFoundationServerShowToolWindow = new CommandID(GuidList.guid_TfsGiggleSearchCmdSet, 262);
+                    CommandID commandTeamFoundationServerShowToolWindow = new CommandID(GuidList.guid_TfsGiggleSearchCmdSet, (int)PkgCmdIDList.cmdidTfsGiggleSearchTool);
                     MenuCommand menuTeamFoundationServerItemShowToolWindow = new MenuCommand(ShowToolWindows, commandTeamFoundationServerShowToolWindow);
 
                     mcs.AddCommand(menuTeamFoundationServerItemShowToolWindow);
@@ -580,7 +580,7 @@ namespace TfsGiggle.Search {
         /// Show all toolwindows at once
         /// </summary>
         private void ShowToolWindows(object sender, EventArgs e) {
-            // This also serves as the handler for command 262, which is why it has the
+            // This also serves as the handler for cmdidTfsGiggleSearchTool, which is why it has the
             // event-handler signature even though ShowResults calls it with nulls.
             Trace.TraceInformation("ShowToolWindows");
             //Workitem window
