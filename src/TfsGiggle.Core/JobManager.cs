@@ -104,17 +104,17 @@ namespace TfsGiggle.Core
 
 			// Used only for the trace output below, so the jobs on disk can be seen at startup
 			// grouped by state.
-			var runningOrWaiting = _jobs.Values.GroupBy(p => p.Status).Select(myGroup => new { Key = myGroup.Key, StatusCount = myGroup.Count() });
+			var statusCounts = _jobs.Values.GroupBy(p => p.Status).Select(myGroup => new { Key = myGroup.Key, StatusCount = myGroup.Count() });
 
 			_logger.Trace("Status from persistent jobs:");
-			foreach (var group in runningOrWaiting)
+			foreach (var group in statusCounts)
 			{
 				_logger.Trace("   {0} Count:{1}", group.Key, group.StatusCount);
 			}
 
 			// Running, waiting and failed jobs are all queued again; Success jobs are never queued
 			// here and stay on disk until the age sweep removes them.
-			var jobs = JobsWithState(State.Running).Union(JobsWithState(State.Waiting)).Union(JobsWithState(State.Error)).Select(p => p);
+			var jobs = JobsWithState(State.Running).Union(JobsWithState(State.Waiting)).Union(JobsWithState(State.Error));
 			foreach (var job in jobs)
 			{
 				AddJob(job);
@@ -138,7 +138,6 @@ namespace TfsGiggle.Core
 				if (string.IsNullOrWhiteSpace(job.ID))
 				{
 					//Should never happen ....
-					var localJob = new Job(job.TeamProjectCollectionId, job.ChangesetId);
 					ExpandChangeset(job);
 				}
 				else
@@ -182,7 +181,7 @@ namespace TfsGiggle.Core
 				// Every status change counts as a retry, so a single successful run raises
 				// RetryCount by two (Running, then Success), and MaxJobRetries is measured in
 				// these steps.
-				job.RetryCount = job.RetryCount += 1;
+				job.RetryCount += 1;
 				// The job is written back because changing the object read from the persistent
 				// dictionary does not by itself store the change.
 				_jobs[id] = job;
@@ -314,7 +313,7 @@ namespace TfsGiggle.Core
 						stopWatch.ElapsedMilliseconds / 1000, tasksArray.Length);
 				}
 			}
-			catch (System.Exception ex)
+			catch (Exception ex)
 			{
 				_logger.ErrorExceptionWithEventId(EventId.ExpandChangeset, "exception caught", ex);
 				SetStatus(job.ID, State.Error, ex.ToString());
