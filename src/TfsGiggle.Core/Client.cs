@@ -90,14 +90,12 @@ namespace TfsGiggle.Core
         internal static Binding GetBinding()
         {
             // Buffered, as the console binds: a buffered client can't talk to a streamed endpoint.
-            var tcpBinding = new NetTcpBinding()
+            return new NetTcpBinding()
             {
                 Security = { Mode = SecurityMode.None },
                 MaxReceivedMessageSize = Int32.MaxValue,
                 MaxBufferSize = Int32.MaxValue
             };
-
-            return tcpBinding;
         }
 
         private void Dispose(bool disposing)
@@ -129,8 +127,7 @@ namespace TfsGiggle.Core
                 return null;
             }
 
-            var uri = new Uri(registrationEntryValue);
-            return uri;
+            return new Uri(registrationEntryValue);
         }
         public void Dispose()
         {

@@ -49,8 +49,7 @@ namespace TfsGiggle.Search
             }
 
             string searchConnectionUri = string.Format("{0}://{1}:{2}/Search", binding.Scheme, tfsGiggleUri.DnsSafeHost, tfsGiggleUri.Port + 1);
-            var url = new Uri(searchConnectionUri);
-            return url.AbsoluteUri;
+            return new Uri(searchConnectionUri).AbsoluteUri;
         }
 
         public static QueryResultDTO Search(string userQuery)

@@ -277,9 +277,8 @@ namespace TfsGiggle.Search {
                 return null;
             }
             //Asynchroneus invocation of the task
-            var task = Task<QueryResultDTO>.Factory.
+            return Task<QueryResultDTO>.Factory.
                 FromAsync(_search.BeginQuery, _search.EndQuery, userQuery, null);
-            return task;
         }
 
         private void GetStatistics(string tfsSearchUri) {
@@ -359,8 +358,7 @@ namespace TfsGiggle.Search {
                 // A teamProjectCollectionId that is not a GUID throws a FormatException, which
                 // ends in the message box below.
                 var tpc = teamProjectCollectionService.GetCollection(new Guid(teamProjectCollectionId));
-                var teamProjectCollection = tfsConfigurationServer.GetTeamProjectCollection(tpc.Id);
-                return teamProjectCollection;
+                return tfsConfigurationServer.GetTeamProjectCollection(tpc.Id);
             }
             catch (Exception ex) {
                 // Every failure in this method is shown to the user and turns into a null return.
